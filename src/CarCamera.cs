@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// The camera that follows the car.
+/// </summary>
+public class CarCamera : MonoBehaviour {
+	public bool gameover;
+}

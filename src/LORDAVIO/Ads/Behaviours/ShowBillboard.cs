@@ -1,0 +1,4 @@
+namespace LORDAVIO.Ads.Behaviours
+{
+	public enum ShowBillboard { Now, Delay, Distance }
+}

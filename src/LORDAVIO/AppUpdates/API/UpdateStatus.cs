@@ -1,0 +1,4 @@
+namespace LORDAVIO.AppUpdates.API
+{
+	public enum UpdateStatus { Unknown, LatestVersion, UpdateAvailable, UpdateRequired }
+}
