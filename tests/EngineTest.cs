@@ -52,7 +52,7 @@ public abstract class EngineTest : IDisposable
             kv.Key.SetValue(null, fresh ? Activator.CreateInstance(v.GetType()) : v);
         }
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        Application.streamingAssetsPath = Application.persistentDataPath;
+        Application.streamingAssetsPath = Directory.CreateDirectory(Application.persistentDataPath).FullName;
         Host.scenes.AddRange(new[] { "Init", "MainMenu", "Game" });
         var port = new TcpListener(IPAddress.Loopback, 0);
         port.Start();
