@@ -1,5 +1,5 @@
 // The start: does the host's part. Declares the scenes Init and MainMenu, builds Init with a CxApi
-// and an InitData, steps frames until MainMenu is the active scene, and prints the log.
+// and an InitData, steps frames until MainMenu is the active scene; the engine prints the log.
 // Usage: dotnet run --project example [online settings URL]
 using System;
 using CoreX;
@@ -26,7 +26,6 @@ public static class Program
         };
         Host.Start("Init");
         bool reached = Host.StepUntil(() => SceneManager.GetActiveScene().name == "MainMenu");
-        foreach (var line in Host.log) Console.WriteLine(line);
         Console.WriteLine(reached ? "MainMenu reached" : "MainMenu not reached");
         return reached ? 0 : 1;
     }

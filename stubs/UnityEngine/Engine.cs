@@ -15,7 +15,7 @@ namespace UnityEngine
         public static float realtimeSinceStartup { get { return Host.frame * Host.deltaTime; } }
     }
 
-    public enum KeyCode { None = 0, Escape = 27 }
+    public enum KeyCode { Escape = 27 }
 
     public static class Input
     {
@@ -98,17 +98,13 @@ namespace UnityEngine
             var d = a - b;
             return (float)Math.Sqrt(d.x * d.x + d.y * d.y + d.z * d.z);
         }
-
-        public override string ToString()
-        {
-            return "(" + x + ", " + y + ", " + z + ")";
-        }
     }
 
     public static class Debug
     {
         public static void Log(object message)
         {
+            Console.WriteLine(message);
             Host.log.Add("" + message);
         }
 
@@ -128,7 +124,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer }
+    public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android }
 
     public static class Application
     {

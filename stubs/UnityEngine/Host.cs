@@ -133,7 +133,7 @@ namespace UnityEngine
             var source = new RenderTexture(Screen.width, Screen.height, 24);
             for (int i = 0; i < effects.Length; i++)
             {
-                var destination = i == effects.Length - 1 && cam.targetTexture != null ? cam.targetTexture : new RenderTexture(Screen.width, Screen.height, 24);
+                var destination = new RenderTexture(Screen.width, Screen.height, 24);
                 Send(effects[i], "OnRenderImage", source, destination);
                 source = destination;
             }

@@ -349,8 +349,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public RenderTexture targetTexture;
-
         public static Camera main { get { return FindObjectOfType<Camera>(); } }
     }
 }
