@@ -235,7 +235,7 @@ namespace UnityEngine
         public Vector3 localEulerAngles;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent { get { return _parent; } set { SetParent(value); } }
+        public Transform parent { get { return _parent; } }
         public int childCount { get { return children.Count; } }
 
         public Vector3 position
