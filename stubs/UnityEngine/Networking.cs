@@ -35,7 +35,6 @@ namespace UnityEngine.Networking
 {
     public class DownloadHandler
     {
-        public byte[] data { get; internal set; }
     }
 
     public class DownloadHandlerAssetBundle : DownloadHandler
@@ -113,7 +112,6 @@ namespace UnityEngine.Networking
             isHttpError = !isNetworkError && status >= 400;
             error = isNetworkError ? err : isHttpError ? "HTTP " + status : null;
             if (error != null) return;
-            downloadHandler.data = body;
             var bundleHandler = downloadHandler as DownloadHandlerAssetBundle;
             if (bundleHandler == null) return;
             if (_crc != 0 && Crc32.HashToUInt32(body) != _crc)

@@ -13,12 +13,8 @@ namespace GoogleMobileAds.Api
 
     public class AdSize
     {
-        public int width, height;
-
         public AdSize(int width, int height)
         {
-            this.width = width;
-            this.height = height;
         }
     }
 
@@ -33,16 +29,11 @@ namespace GoogleMobileAds.Api
         }
     }
 
-    public class AdFailedToLoadEventArgs : EventArgs
-    {
-        public string Message;
-    }
-
     public abstract class AdView
     {
         protected string adUnitId;
         public event EventHandler<EventArgs> OnAdLoaded;
-        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+        public event EventHandler<EventArgs> OnAdFailedToLoad;
 
         public bool IsLoaded()
         {
@@ -61,7 +52,7 @@ namespace GoogleMobileAds.Api
             }
             else if (MobileAds.fill == false && OnAdFailedToLoad != null)
             {
-                OnAdFailedToLoad(this, new AdFailedToLoadEventArgs { Message = "No fill" });
+                OnAdFailedToLoad(this, EventArgs.Empty);
             }
         }
 
