@@ -57,6 +57,8 @@ public class OmniVirtBillboard : BillboardAdProvider
         {
             this.gameObject.SetActive(true);
             this.completedEvent = completed;
+            this.omniVirtBillboard.AdStatusChanged -= OnStateChange;
+            this.omniVirtBillboard.AdStatusChanged += OnStateChange;
             this.omniVirtBillboard.LoadAd(renderPlane);
         }
     }

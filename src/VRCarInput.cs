@@ -53,11 +53,11 @@ public class VRCarInput : MonoBehaviour
         // Searches again each frame until at least one car is found.
         if (carControllers == null || carControllers.Length == 0) GetVehicles();
         // The brake button takes the left button's spot, since left and right stay hidden.
-        brakeButton.transform.position = leftButton.transform.position;
+        if(leftButton) {brakeButton.transform.position = leftButton.transform.position;}
         // Hidden every frame, not only in Start, so these stay off even if reactivated.
         if(steeringWheel && steeringWheel.gameObject.activeInHierarchy){ steeringWheel.gameObject.SetActive(false);}
-		if(leftButton.gameObject.activeInHierarchy) {leftButton.gameObject.SetActive(false);}
-		if(rightButton.gameObject.activeInHierarchy) {rightButton.gameObject.SetActive(false);}
+		if(leftButton && leftButton.gameObject.activeInHierarchy) {leftButton.gameObject.SetActive(false);}
+		if(rightButton && rightButton.gameObject.activeInHierarchy) {rightButton.gameObject.SetActive(false);}
 
         // Gas is always full, so the car speeds up with no throttle input.
         gasInput = 1;
@@ -77,7 +77,7 @@ public class VRCarInput : MonoBehaviour
                 carControllers[i].steerInput = gyroInput;
                 carControllers[i].handbrakeInput = handbrakeInput;
                 carControllers[i].boostInput = NOSInput;
-                carControllers[i].highBeamHeadLightsOn = headLightsButton.pressing ? true : false;
+                carControllers[i].highBeamHeadLightsOn = headLightsButton && headLightsButton.pressing ? true : false;
             }
         }
 	} 

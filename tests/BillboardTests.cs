@@ -67,6 +67,9 @@ public class BillboardTests : EngineTest
         var plane = GameObject.FindObjectsOfType<Transform>().Single(t => t.name == "plane(Clone)");
         Assert.Equal("omnivirt", plane.parent.name);
         Assert.Equal(5f, plane.localScale.x);
+        bool again = false;
+        plane.parent.GetComponent<OmniVirtBillboard>().LoadAd(ok => again = ok);
+        Assert.True(again);
     }
 
     [Fact]

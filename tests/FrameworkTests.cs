@@ -127,6 +127,7 @@ public class FrameworkTests : EngineTest
     [Fact]
     public void AFailedDependencyStopsTheLoadAndChecksForARequiredUpdate()
     {
+        files["dep"] = "Shared";
         files["level"] = "Level";
         Settings("", Version("3.0", "min_version=\"2.0\""));
         StartCx();
@@ -134,7 +135,7 @@ public class FrameworkTests : EngineTest
         {
             l.sceneName = "Level";
             l.bundleURL = "level";
-            l.bundleDependeciesURL = new[] { "missing", "level" };
+            l.bundleDependeciesURL = new[] { "dep", "missing", "level" };
             l.checkAppUpdateOnFail = true;
         });
         var failed = Count(loader.OnFailed);

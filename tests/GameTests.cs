@@ -82,6 +82,11 @@ public class GameTests : EngineTest
         Assert.True(RCC_Settings.Instance.useSteeringWheelForSteering && !RCC_Settings.Instance.useAccelerometerForSteering);
         input.ChangeController(0);
         Assert.False(RCC_Settings.Instance.useSteeringWheelForSteering || RCC_Settings.Instance.useAccelerometerForSteering);
+
+        input.enabled = false;
+        Make<VRCarInput>("brake only", null, v => v.brakeButton = button("brake"));
+        Host.Step(2);
+        Assert.False(car.highBeamHeadLightsOn);
     }
 
     [Fact]

@@ -116,6 +116,9 @@ namespace LORDAVIO.Ads.Behaviours
 
 				if (string.IsNullOrEmpty(placementTag)) {
 					Debug.LogError ("Billboard Placement not set");
+					if (loadingOverlay) {
+						loadingOverlay.gameObject.SetActive (false);
+					}
 					OnAdFailed.Invoke ();
 					yield break;
 				}
@@ -123,7 +126,7 @@ namespace LORDAVIO.Ads.Behaviours
 				// get info from settings
 				rootProviders = GetRootProviders();
 				List<int> cpmMapping = new List<int>(); // These are in parallel
-				for (var i = 0; i < rootProviders.childCount; ++i)
+				for (var i = 0; rootProviders && i < rootProviders.childCount; ++i)
 				{
 					var child = rootProviders.GetChild(i);
 					var prov = child.GetComponent<BillboardAdProvider> ();
@@ -180,9 +183,9 @@ namespace LORDAVIO.Ads.Behaviours
 			for (var i = 0; i < transform.childCount; ++i) {
 				root = transform.GetChild (i);
 				if (root.gameObject.name == "Providers")
-					break;
+					return root;
 			}
-			return root;
+			return null;
 		}
 
 		// Show the ad once the parent becomes visible

@@ -189,8 +189,10 @@ namespace LORDAVIO.AssetBundles.API
 			string crc = String.Empty;
 
 			int begin = manifest.IndexOf("CRC:");
-			if (begin >= -1)
-				begin += 4;
+			if (begin == -1)
+				return crc;
+
+			begin += 4;
 
 			int end = begin;
 			while (end < manifest.Length)
@@ -210,8 +212,10 @@ namespace LORDAVIO.AssetBundles.API
 			string version = String.Empty;
 
 			int begin = manifest.IndexOf("serializedVersion:");
-			if (begin >= -1)
-				begin += 18;
+			if (begin == -1)
+				return version;
+
+			begin += 18;
 
 			int end = begin;
 			while (end < manifest.Length)
@@ -234,8 +238,10 @@ namespace LORDAVIO.AssetBundles.API
 			string hash = String.Empty;
 
 			int begin = manifest.IndexOf(" Hash:");
-			if (begin >= -1)
-				begin += 6;
+			if (begin == -1)
+				return hash;
+
+			begin += 6;
 
 			int end = begin;
 			while (end < manifest.Length)

@@ -195,9 +195,12 @@ namespace LORDAVIO.AssetBundles.Behaviours
 
 				if (_loadingBundle == loadCount)
 				{
+					UnloadLoadedBundles();
 					yield return StartCoroutine(CheckForAppUpdate("Failed to load bundle (" + s + ")"));
 					yield break;
 				}
+
+				loadCount = _loadingBundle;
 			}
 
 			loadCount = _loadingBundle;
@@ -206,6 +209,7 @@ namespace LORDAVIO.AssetBundles.Behaviours
 
 			if (_loadingBundle == loadCount)
 			{
+				UnloadLoadedBundles();
 				yield return StartCoroutine(CheckForAppUpdate("Failed to load bundle (" + bundleURL + ")"));
 				yield break;
 			}
@@ -309,6 +313,14 @@ namespace LORDAVIO.AssetBundles.Behaviours
 			{
 				return completed;
 			});
+		}
+
+		void UnloadLoadedBundles()
+		{
+			foreach (AssetBundle bundle in _loadedAssetBundles)
+				bundle.Unload(true);
+
+			_loadedAssetBundles.Clear();
 		}
 
 		void SceneManager_sceneUnloaded(Scene scene)
