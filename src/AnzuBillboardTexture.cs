@@ -59,16 +59,16 @@ public class AnzuBillboardTexture : AnimatedTexture
         }
         this.clickButton.gameObject.SetActive(this.IsClickable());
     }
-    private void NotifyEvent(bool succes)
+    private void NotifyEvent(bool success)
     {
         if (!eventFired)
         {
             eventFired = true;
-            if (!succes)
+            if (!success)
             {
                 this.gameObject.SetActive(false);
             }
-            _anzuBillboard.completedEvent(succes);
+            _anzuBillboard.completedEvent(success);
         }
     }
 

@@ -146,9 +146,9 @@ namespace LORDAVIO.AssetBundles.API
 			}));
 		}
 
-		static IEnumerator DownloadManifestCoroutine(string manifelURL, Action<RemoteBundleInfo> ready, Action<string> error = null)
+		static IEnumerator DownloadManifestCoroutine(string manifestURL, Action<RemoteBundleInfo> ready, Action<string> error = null)
 		{
-			using (WWW www = new WWW(manifelURL))
+			using (WWW www = new WWW(manifestURL))
 			{
 				yield return www;
 
@@ -172,7 +172,7 @@ namespace LORDAVIO.AssetBundles.API
 					RemoteBundleInfo bi = new RemoteBundleInfo();
 					bi.crc = uint.Parse(crc);
 					// Replace removes every ".manifest" in the string, not only the suffix.
-					bi.url = manifelURL.Replace(".manifest", "");
+					bi.url = manifestURL.Replace(".manifest", "");
 
 					ready(bi);
 				}
