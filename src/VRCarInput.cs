@@ -77,7 +77,7 @@ public class VRCarInput : MonoBehaviour
                 carControllers[i].steerInput = gyroInput;
                 carControllers[i].handbrakeInput = handbrakeInput;
                 carControllers[i].boostInput = NOSInput;
-                carControllers[i].highBeamHeadLightsOn = headLightsButton && headLightsButton.pressing ? true : false;
+                carControllers[i].highBeamHeadLightsOn = headLightsButton && headLightsButton.pressing;
             }
         }
 	} 

@@ -23,7 +23,7 @@ namespace LORDAVIO.Ads.API
 				_cornerAdState = AdState.Unavailable;
 			} else if (_admobBanner == null) {
 				float dpi = Screen.dpi / 160.0f;
-				float w = (float)(Screen.width / 3);
+				float w = Screen.width / 3;
 				float h = w;
 
 				int width = (int)(w / dpi);

@@ -154,7 +154,7 @@ namespace LORDAVIO.AssetBundles.API
 
 				if (!string.IsNullOrEmpty(www.error))
 				{
-					error(www.error.ToString());
+					error(www.error);
 					yield break;
 				}
 
